@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace StorageSign;
 
-public static class StorageUtil
+public static partial class StorageUtil
 {
     /// <summary>
     /// Returns active containers within range, excluding any under a StorageSign.
@@ -31,56 +31,6 @@ public static class StorageUtil
         return result;
     }
 
-    public static List<ItemEntry> Aggregate(IEnumerable<Container> containers)
-    {
-        var map = new Dictionary<string, ItemEntry>();
-        foreach (var c in containers)
-        {
-            var inv = c.GetInventory();
-            if (inv == null) continue;
-            foreach (var item in inv.GetAllItems())
-            {
-                if (item == null || item.m_shared == null) continue;
-                string key = item.m_shared.m_name;
-                if (string.IsNullOrEmpty(key)) continue;
-
-                // Items are keyed by the shared m_name, so the name, type and icon come from the
-                // first stack found.
-                if (!map.TryGetValue(key, out var entry))
-                {
-                    entry = new ItemEntry
-                    {
-                        key = key,
-                        displayName = Localize(key),
-                        itemType = item.m_shared.m_itemType,
-                        icon = item.GetIcon()
-                    };
-                    map[key] = entry;
-                }
-                // Several stacks of one item in one chest all add to the same entry.
-                entry.totalCount += item.m_stack;
-                // A missing chest leaves existing at 0, so the first stack starts its count.
-                entry.perChest.TryGetValue(c, out int existing);
-                entry.perChest[c] = existing + item.m_stack;
-            }
-        }
-        // The list has no set order here and is left for the caller to sort.
-        return new List<ItemEntry>(map.Values);
-    }
-
-    public static string Localize(string key)
-    {
-        if (string.IsNullOrEmpty(key)) return key;
-        if (Localization.instance != null)
-        {
-            var l = Localization.instance.Localize(key);
-            if (!string.IsNullOrEmpty(l)) return l;
-        }
-        // Without a translation a "$wood" token shows as "wood".
-        if (key.StartsWith("$")) return key.Substring(1);
-        return key;
-    }
-
     public static string ChestName(Container c)
     {
         if (c == null) return "?";
@@ -93,7 +43,10 @@ public static class StorageUtil
         }
         // The object name is the last fallback, so ChestName never returns an empty string for a
         // live container.
-        if (string.IsNullOrEmpty(n)) n = c.gameObject.name;
+        // Strips the suffixes added to spawned object names, e.g. "piece_chest(Clone)" becomes
+        // "piece_chest".
+        if (string.IsNullOrEmpty(n)) n = c.gameObject.name.Replace("(ZNetView)", "").Replace("(Clone)", "").Trim();
+        if (string.IsNullOrEmpty(n)) return "Chest";
         return Localize(n);
     }
 }

@@ -6,30 +6,11 @@ namespace StorageSign
 {
     // Shared helpers used by both the sign face and the overview window so the
     // two never disagree about what is stored or where it lives.
-    public static class StorageUtil
+    public static partial class StorageUtil
     {
-        // All loaded containers within range of a point.
-        public static List<Container> FindContainers(Vector3 point, float range)
-        {
-            var result = new List<Container>();
-            var all = UnityEngine.Object.FindObjectsByType<Container>(FindObjectsSortMode.None);
-            float rangeSq = range * range;
-            foreach (var c in all)
-            {
-                if (c == null) continue;
-                // Compares squared distances to skip a square root, e.g. range 12 compares against
-                // 144; the edge counts as inside.
-                if ((c.transform.position - point).sqrMagnitude <= rangeSq)
-                {
-                    result.Add(c);
-                }
-            }
-            return result;
-        }
-
         // Aggregates items across chests, keyed by each item's shared name
         // token, which does not depend on the current language.
-        public static List<ItemEntry> Aggregate(List<Container> chests)
+        public static List<ItemEntry> Aggregate(IEnumerable<Container> chests)
         {
             var byKey = new Dictionary<string, ItemEntry>();
             foreach (var chest in chests)
@@ -83,37 +64,9 @@ namespace StorageSign
                 }
             }
             catch { }
+            // Without a translation a "$wood" token shows as "wood".
+            if (itemName != null && itemName.StartsWith("$")) return itemName.Substring(1);
             return itemName;
-        }
-
-        // Display name for a chest, with a container fallback.
-        public static string ChestName(Container c)
-        {
-            if (c == null) return "?";
-
-            var t = typeof(Container);
-            // The name field is read by reflection; if it is missing or not a string, the object
-            // name is used.
-            var field = t.GetField("m_name", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
-            if (field != null && field.FieldType == typeof(string))
-            {
-                try
-                {
-                    var v = field.GetValue(c) as string;
-                    if (!string.IsNullOrEmpty(v)) return v;
-                }
-                catch { }
-            }
-
-            string n = c.gameObject != null ? c.gameObject.name : null;
-            if (!string.IsNullOrEmpty(n))
-            {
-                // Strips the suffixes added to spawned object names, e.g. "piece_chest(Clone)"
-                // becomes "piece_chest".
-                n = n.Replace("(ZNetView)", "").Replace("(Clone)", "").Trim();
-                if (!string.IsNullOrEmpty(n)) return n;
-            }
-            return "Chest";
         }
     }
 }

@@ -5,6 +5,9 @@ using UnityEngine;
 namespace StorageSign
 {
     // Sort order of the overview's item list.
+    /// <summary>
+    /// Orders the item list by display name, item type or total count.
+    /// </summary>
     public enum SortMode
     {
         Name,
@@ -28,5 +31,10 @@ namespace StorageSign
         /// Stack totals per chest; its Count is how many chests hold this item.
         /// </summary>
         public Dictionary<Container, int> perChest = new Dictionary<Container, int>();
+
+        /// <summary>
+        /// Number of distinct chests holding this item, not the number of stacks.
+        /// </summary>
+        public int ChestCount => perChest.Count;
     }
 }
