@@ -63,7 +63,7 @@ namespace StorageSign.Tests
             return chest.GetComponent<Container>();
         }
 
-        protected static Player Player(params ItemDrop.ItemData[] items)
+        protected static Player LocalPlayer(params ItemDrop.ItemData[] items)
         {
             var player = new GameObject("Player");
             player.AddComponent<PlayerController>();
