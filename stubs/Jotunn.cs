@@ -63,14 +63,12 @@ namespace Jotunn.Entities
         public CustomPiece(GameObject prefab, bool fixReference, PieceConfig config)
         {
             PiecePrefab = prefab;
-            FixReference = fixReference;
             Config = config;
             var piece = prefab.GetComponent<Piece>();
             if (piece != null) piece.m_name = config.Name;
         }
 
         public GameObject PiecePrefab { get; }
-        public bool FixReference { get; }
         public PieceConfig Config { get; }
     }
 }
