@@ -48,6 +48,13 @@ namespace StorageSign.Tests
             return sign.GetComponent<StorageSign>();
         }
 
+        // E on the sign, as the player does, and one frame drawn.
+        protected static void Open(StorageSign sign)
+        {
+            sign.GetComponent<Interactable>().Interact(Player.m_localPlayer, false, false);
+            EngineLoop.RunFrame();
+        }
+
         protected static ItemDrop.ItemData Item(string name, int stack, ItemDrop.ItemData.ItemType type = ItemDrop.ItemData.ItemType.Material)
         {
             Localization.instance.AddWord("$item_" + name.ToLower(), name);

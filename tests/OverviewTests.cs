@@ -7,12 +7,6 @@ namespace StorageSign.Tests
 {
     public class OverviewTests : Game
     {
-        private static void Open(StorageSign sign)
-        {
-            sign.GetComponent<Interactable>().Interact(Player.m_localPlayer, false, false);
-            EngineLoop.RunFrame();
-        }
-
         // Clicks, then lets the ownership claims and the action happen.
         private static void Click(string text, string word = null)
         {
@@ -68,8 +62,8 @@ namespace StorageSign.Tests
             Click("Consolidate");
 
             Assert.Equal("Bark:1 Stone:7 Wood:9 Wood:3 Resin:5 Arrow:20", Contents(chest));
-            Assert.Equal((0, 1), (chest.GetInventory().GetAllItems().Single(i => i.m_stack == 20).m_gridPos.x,
-                chest.GetInventory().GetAllItems().Single(i => i.m_stack == 20).m_gridPos.y));
+            var arrows = chest.GetInventory().GetAllItems().Single(i => i.m_stack == 20);
+            Assert.Equal((0, 1), (arrows.m_gridPos.x, arrows.m_gridPos.y));
             Assert.Equal("Wood:1 Stone:1", Contents(theirs));
             Assert.Equal("Sorted 1 chest(s). (1 chest(s) could not be taken ownership of)", Status);
         }

@@ -47,14 +47,12 @@ namespace StorageSign.Tests
             var far = Build(50, 0);
             Chest(50, 3, Item("Wood", 1));
 
-            near.GetComponent<Interactable>().Interact(Player.m_localPlayer, false, false);
-            EngineLoop.RunFrame();
+            Open(near);
             Assert.Contains("0 chests", Screen);
             Assert.False(input.TakeInput());
             Assert.Equal((true, CursorLockMode.None), (Cursor.visible, Cursor.lockState));
 
-            far.GetComponent<Interactable>().Interact(Player.m_localPlayer, false, false);
-            EngineLoop.RunFrame();
+            Open(far);
             Assert.Contains("1 chests", Screen);
 
             EngineLoop.Press(KeyCode.LeftAlt, KeyCode.O);
