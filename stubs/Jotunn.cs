@@ -1,5 +1,5 @@
 // Stand-in for the Jotunn modding library (not served): cloned prefabs, build pieces in named piece
-// tables, and the two events the game's loading raises, in order.
+// tables filled at each load of the game, and the event raised when the game's prefabs are there.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,11 +14,12 @@ namespace Jotunn
     {
         public const string ModGuid = "com.jotunn.jotunn";
 
-        // The game's prefabs are there, then its pieces: raises both events in that order.
+        // The game's prefabs are there, then the pieces added so far go into their tables: a piece
+        // added later waits for the next load.
         public static void LoadGame()
         {
             PrefabManager.OnVanillaPrefabsAvailable?.Invoke();
-            PieceManager.OnPiecesRegistered?.Invoke();
+            PieceManager.Instance.RegisterInPieceTables();
         }
 
         // Starts both managers empty, as at a new start of the game.
@@ -108,16 +109,16 @@ namespace Jotunn.Managers
 
     public class PieceManager
     {
-        public static Action OnPiecesRegistered;
         public static PieceManager Instance { get; internal set; } = new PieceManager();
 
-        private readonly Dictionary<string, List<CustomPiece>> tables = new Dictionary<string, List<CustomPiece>>();
+        private readonly List<CustomPiece> pieces = new List<CustomPiece>();
+        private Dictionary<string, List<CustomPiece>> tables = new Dictionary<string, List<CustomPiece>>();
 
-        public void AddPiece(CustomPiece customPiece)
+        public void AddPiece(CustomPiece customPiece) => pieces.Add(customPiece);
+
+        internal void RegisterInPieceTables()
         {
-            var table = customPiece.Config.PieceTable;
-            if (!tables.ContainsKey(table)) tables[table] = new List<CustomPiece>();
-            tables[table].Add(customPiece);
+            tables = pieces.GroupBy(p => p.Config.PieceTable).ToDictionary(g => g.Key, g => g.ToList());
         }
 
         // The pieces in a table, as the game's build menu lists them.

@@ -33,7 +33,7 @@ namespace StorageSign.Tests
         protected static void LoadPlugin() => new GameObject("BepInEx_Manager").AddComponent<StorageSignPlugin>();
         protected static void LoadScene() => new GameObject("_NetScene").AddComponent<ZNetScene>();
 
-        // The plug-in wakes, then the game loads its prefabs and raises the two events.
+        // The plug-in wakes, then the game loads its prefabs and fills the piece tables.
         protected static void Start()
         {
             LoadPlugin();

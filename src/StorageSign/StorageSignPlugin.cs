@@ -17,8 +17,7 @@ namespace StorageSign
         public const string PluginVersion = "1.0.0";
 
         /// <summary>
-        /// The clone is registered under this name, and OnPiecesRegistered looks it up again by the
-        /// same name.
+        /// The clone is registered under this name, and AddPiece looks it up again by the same name.
         /// </summary>
         public const string PrefabName = "StorageSign";
 
@@ -66,7 +65,6 @@ namespace StorageSign
             guiObject.AddComponent<StorageSignGUI>();
 
             PrefabManager.OnVanillaPrefabsAvailable += OnVanillaPrefabsAvailable;
-            PieceManager.OnPiecesRegistered += OnPiecesRegistered;
 
             // If prefabs are already loaded when the plugin wakes, the event may not fire again,
             // so registration runs now; the PrefabRegistered flag stops a second run.
@@ -76,13 +74,11 @@ namespace StorageSign
         private void OnDestroy()
         {
             PrefabManager.OnVanillaPrefabsAvailable -= OnVanillaPrefabsAvailable;
-            PieceManager.OnPiecesRegistered -= OnPiecesRegistered;
         }
 
         private void OnVanillaPrefabsAvailable()
         {
-            // Disabling either toggle skips registration; with no prefab, OnPiecesRegistered adds
-            // no piece either.
+            // Disabling either toggle skips registration, and with it the piece.
             if (PrefabRegistered || !Enabled.Value || !AddBuildPiece.Value) return;
 
             try
@@ -117,6 +113,7 @@ namespace StorageSign
                 PrefabRegistered = true;
 
                 Logger.LogInfo("StorageSign: registered 'StorageSign' cloned from '" + basePrefab.name + "'.");
+                AddPiece();
             }
             catch (System.Exception ex)
             {
@@ -124,10 +121,10 @@ namespace StorageSign
             }
         }
 
-        private void OnPiecesRegistered()
+        private void AddPiece()
         {
-            // Depends on OnVanillaPrefabsAvailable having run first; without a registered prefab
-            // no piece is added.
+            // Runs once the prefab is registered, before the game fills its piece tables at a world
+            // load; without a registered prefab no piece is added.
             if (!PrefabRegistered) return;
             try
             {
