@@ -125,8 +125,7 @@ namespace StorageSign
             }
             // Uses the range stored on the sign component, set from config when the prefab was
             // registered.
-            float range = currentSign.signRange;
-            chests = StorageUtil.FindContainers(currentSign.transform.position, range);
+            chests = StorageUtil.FindContainers(currentSign.transform.position, currentSign.signRange);
             items = StorageUtil.Aggregate(chests);
             // Selection indices are not remapped after refresh or sort, so they may now point at a
             // different row.
